@@ -1,0 +1,60 @@
+using System;
+
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// Event arguments for scanning failures.
+	/// </summary>
+	public class ScanFailureEventArgs : EventArgs
+	{
+		#region Constructors
+		/// <summary>
+		/// Initialise a new instance of <see cref="ScanFailureEventArgs"/>
+		/// </summary>
+		/// <param name="name">The file or directory name.</param>
+		/// <param name="e">The exception detected.</param>
+		public ScanFailureEventArgs(string name, Exception e)
+		{
+			name_ = name;
+			exception_ = e;
+			// Scanning continues by default. A handler sets ContinueRunning to false to stop after
+			// this failure.
+			continueRunning_ = true;
+		}
+		#endregion
+		
+		#region Properties
+		/// <summary>
+		/// The applicable name.
+		/// </summary>
+		public string Name {
+			get { return name_; }
+		}
+		
+		/// <summary>
+		/// The applicable exception.
+		/// </summary>
+		public Exception Exception {
+			get { return exception_; }
+		}
+		
+		/// <summary>
+		/// Get / set a value indicating wether scanning should continue.
+		/// </summary>
+		public bool ContinueRunning {
+			get { return continueRunning_; }
+			set { continueRunning_ = value; }
+		}
+		#endregion
+		
+		#region Instance Fields
+		/// <summary>
+		/// Name and exception are fixed at construction. Only the continue flag can be changed by
+		/// handlers.
+		/// </summary>
+		string name_;
+		Exception exception_;
+		bool continueRunning_;
+		#endregion
+	}
+}
