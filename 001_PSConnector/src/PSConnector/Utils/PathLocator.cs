@@ -134,6 +134,12 @@ namespace PSConnector.Utils
                         {
                             _realPathChunks[0] += Path.DirectorySeparatorChar;
                         }
+                        // "/data" splits into "" and "data": the empty first chunk is the root, so
+                        // the paths stay rooted.
+                        else if (_realPathChunks[0].Length == 0)
+                        {
+                            _realPathChunks[0] = Path.DirectorySeparatorChar.ToString();
+                        }
                     }
 
                     _realPath = _originalPath;
