@@ -847,7 +847,7 @@ namespace PSConnector.AlbeVo
             {
                 if (!File.Exists(filePath))
                 {
-                    throw new System.IO.FileNotFoundException(string.Empty, filePath);
+                    throw new System.IO.FileNotFoundException(string.Format("File {0} doesn't exist", filePath), filePath);
                 }
 
                 #region Разбор кода задания на код топика и номер версии

@@ -437,6 +437,7 @@ namespace PSConnector.Managers
             {
                 string directoryToClose = String.Empty; //UpdateOrderItemDetailsXml can change the path
                 AlbeVoConnectorSession session = null;
+                bool downloaded = false;
 
                 try
                 {
@@ -510,6 +511,7 @@ namespace PSConnector.Managers
                             directoryToClose = tmpdir;
                         }
                     }
+                    downloaded = !String.IsNullOrEmpty(directoryToClose);
                 }
                 catch (ThreadAbortException)
                 {
@@ -531,6 +533,7 @@ namespace PSConnector.Managers
                     if (a_session == null)
                         _connector.CloseSession(session);
                 }
+                return downloaded;
             }
             return false;
         }
@@ -2487,7 +2490,8 @@ namespace PSConnector.Managers
         {
             bool retazzo = false;
             Monitor.Enter(_doDownload);
-            retazzo = _doDownload.IsSet();
+            // The flag stops a background batch; a direct call with none running always goes on.
+            retazzo = _downloadThread == null || _doDownload.IsSet();
             Monitor.Exit(_doDownload);
             return retazzo;
         }
@@ -2624,10 +2628,10 @@ namespace PSConnector.Managers
                             }
 
                             // Restart?
-                            AlbeVoConnector.GetFieldValue<string[]>(responseData[0], "associates");
-                            if (parents != null)
+                            string[] associates = AlbeVoConnector.GetFieldValue<string[]>(responseData[0], "associates");
+                            if (associates != null)
                             {
-                                string[] items = Array.FindAll(parents, item => { return item.ToLower().StartsWith("customer#"); });
+                                string[] items = Array.FindAll(associates, item => { return item.ToLower().StartsWith("customer#"); });
                                 if (items != null && items.Length > 0)
                                 {
                                     restertDetailsToCheck.AddRange(items);

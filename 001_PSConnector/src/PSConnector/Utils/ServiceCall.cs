@@ -46,7 +46,7 @@ namespace PSConnector.Utils
         /// <returns>调用成功返回true, 否则返回false</returns>
         public static bool Use(UseServiceDelegate<T> codeBlock)
         {
-            var proxy = (IClientChannel)_channelFactory.CreateChannel();
+            var proxy = (IClientChannel)(_channelFactory ?? (_channelFactory = new ChannelFactory<T>(""))).CreateChannel();
             bool success = false;
 
             try
@@ -96,8 +96,8 @@ namespace PSConnector.Utils
         }
 
         /// <summary>
-        /// One factory per T, shared by every Use call.
+        /// One factory per T, made by the first Use call and shared by the later ones.
         /// </summary>
-        public static ChannelFactory<T> _channelFactory = new ChannelFactory<T>("");
+        public static ChannelFactory<T> _channelFactory;
     }
 }
