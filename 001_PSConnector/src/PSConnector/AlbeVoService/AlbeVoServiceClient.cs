@@ -58,7 +58,7 @@ namespace PSConnector.AlbeVoService {
         }
         
         /// <returns>The whole size of the file; FileData streams it from offset on.</returns>
-        public long DownloadFile(bool isFastView, string fileName, long offset, string taskCode, string token, int version, out Stream FileData) {
+        public long DownloadFile(bool isFastView, string fileName, long offset, string taskCode, string token, int version, out Stream fileData) {
             DownloadFileRequestMessage inValue = new DownloadFileRequestMessage();
             inValue.IsFastView = isFastView;
             inValue.FileName = fileName;
@@ -67,7 +67,7 @@ namespace PSConnector.AlbeVoService {
             inValue.Token = token;
             inValue.Version = version;
             DownloadFileResponseMessage retVal = ((AlbeVoService)(this)).DownloadFile(inValue);
-            FileData = retVal.FileData;
+            fileData = retVal.FileData;
             return retVal.FileSize;
         }
     }
