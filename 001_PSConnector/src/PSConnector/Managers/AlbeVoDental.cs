@@ -813,7 +813,7 @@ namespace PSConnector.Managers
 
                 string[] fileList;
 
-                fileList = Directory.GetFiles(orderItemFolder, "*_dmill", SearchOption.AllDirectories);
+                fileList = Directory.GetDirectories(orderItemFolder, "*_dmill", SearchOption.AllDirectories);
                 if (fileList != null && fileList.Length > 0)
                 {
                     string zipDir = String.Empty;
