@@ -620,8 +620,10 @@ namespace PSConnector.AlbeVo
                 {
                     ClientCredentials securityCredentials = (ClientCredentials)behavior;
 
+                    // The server's certificate must chain to a trusted root or be trusted as a
+                    // peer (the TrustedPeople store) before the user name and password are sent.
                     securityCredentials.ServiceCertificate.Authentication.CertificateValidationMode =
-                        X509CertificateValidationMode.None;
+                        X509CertificateValidationMode.PeerOrChainTrust;
                     break;
                 }
             }

@@ -1201,7 +1201,7 @@ namespace PSConnector.Managers
 
                                 bo.DoUpload();
 
-                                string url = _connector.EndPoint + string.Format("/Login.aspx?autoregistration=1&uid={0}&pwd={1}&OriginalCmd={2}", _connector.UserLogin, _connector.UserPassword, String.Empty);
+                                string url = _connector.EndPoint + string.Format("/Login.aspx?autoregistration=1&uid={0}&pwd={1}&OriginalCmd={2}", Uri.EscapeDataString(_connector.UserLogin), Uri.EscapeDataString(_connector.UserPassword), String.Empty);
                                 var wb = new WebBrowser();
 
                                 if (!UploadOrderItemStageOperation.Navigate(wb, url, delay, ref _lastError))
