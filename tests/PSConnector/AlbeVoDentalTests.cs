@@ -6,6 +6,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using PSConnector;
 using PSConnector.Interfaces;
 using PSConnector.Managers;
+using PSConnector.Utils;
 using Xunit;
 
 namespace Tests.PSConnector
@@ -172,6 +173,28 @@ namespace Tests.PSConnector
             Assert.Equal(2, entries.Count);
             Assert.Equal("solid upper", entries["upper.stl"]);
             Assert.Equal("solid lower", entries["lower.stl"]);
+        }
+
+        [Fact]
+        public void UploadOrderItemStageOperation_IsWaitedForAndAFailureEndsTheWait()
+        {
+            string item = Path.Combine(_dir, "item#4");
+            Directory.CreateDirectory(item);
+            File.WriteAllText(Path.Combine(item, "upper.stl"), "solid upper");
+            AlbeVoDental dental = InitDental();
+
+            var upload = new UploadOrderItemStageOperation(dental, "item#4", item, StageType.Scan);
+            upload.DoUpload();
+            Assert.False(upload.ResetEvent.WaitOne(0));
+            Assert.True(upload.ResetEvent.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.True(File.Exists(Path.Combine(item, "item#4_scans.zip")));
+
+            // The folder is gone: the upload throws on its thread, the wait still ends and the
+            // reason is kept.
+            var failing = new UploadOrderItemStageOperation(dental, "item#6", Path.Combine(_dir, "gone"), StageType.Scan);
+            failing.DoUpload();
+            Assert.True(failing.ResetEvent.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Contains("gone", dental.GetLastError());
         }
 
         [Fact]

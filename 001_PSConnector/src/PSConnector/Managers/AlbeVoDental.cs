@@ -29,7 +29,7 @@ namespace PSConnector.Managers
         const string COMPLETED_STAGE = "completed#";
 
         #region "Private variables"
-        private string _lastError = String.Empty;
+        internal string _lastError = String.Empty;
 
         private Dictionary<string, string> _requestedFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 

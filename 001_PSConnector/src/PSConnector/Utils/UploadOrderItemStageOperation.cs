@@ -9,8 +9,8 @@ namespace PSConnector.Utils
     public class UploadOrderItemStageOperation
     {
         /// <summary>
-        /// Starts signalled, so a wait on an operation whose upload has not begun returns at once;
-        /// it is reset only while RunUpload is working.
+        /// Starts signalled, so a wait on an operation that was never started returns at once;
+        /// DoUpload resets it and RunUpload sets it again when the upload ends.
         /// </summary>
         private ManualResetEvent _resetEvent = new ManualResetEvent(true);
         public ManualResetEvent ResetEvent
@@ -57,6 +57,9 @@ namespace PSConnector.Utils
             // The thread is not marked as background, so the process stays alive until the upload
             // returns.
             Thread doTh = new Thread(new ParameterizedThreadStart(UploadFilesForStage));
+            // Reset before the thread starts, so a wait right after DoUpload waits for the upload.
+            if (_dentalMgr != null)
+                _resetEvent.Reset();
             doTh.Start(this);
         }
 
@@ -143,9 +146,15 @@ namespace PSConnector.Utils
             // With no manager, nothing runs and the event stays signalled.
             if (_dentalMgr != null)
             {
-                _resetEvent.Reset();
-
-                _dentalMgr.UploadOrderItemDocumentsForStage(_orderItemId, _orderItemFolder, _stageToComplete);
+                try
+                {
+                    _dentalMgr.UploadOrderItemDocumentsForStage(_orderItemId, _orderItemFolder, _stageToComplete);
+                }
+                catch (Exception ex)
+                {
+                    // A failed upload is reported by the manager; it must not end the process.
+                    _dentalMgr._lastError = UtilMethods.GetErrorInfo(ex);
+                }
 
                 // Set comes before the done callback, so anything woken by the event already sees
                 // the upload as finished when the manager is told.
