@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using PSConnector.Utils;
 using Xunit;
 
@@ -52,6 +54,31 @@ namespace Tests.PSConnector
         }
 
         [Fact]
+        public void UpdateDetailsGroup_FillsTheGroupOfTheMaterial()
+        {
+            string file = Path.Combine(_dir, "details.xml");
+            File.WriteAllText(file, "<Details><AutoFillIn><Groups ID=\"Material\">" +
+                "<Group Value=\"Titanium\"><Details ID=\"Colour\" Value=\"grey\" /></Group>" +
+                "<Group Value=\"Zirconium\"><Details ID=\"Colour\" Value=\"A1\" /></Group>" +
+                "</Groups></AutoFillIn></Details>");
+            string error = null;
+            Func<string, string[]> detailsOf = material => XDocument.Load(file).Descendants("Group")
+                .Single(g => (string)g.Attribute("Value") == material).Elements("Details")
+                .Select(d => d.Attribute("ID").Value + "=" + d.Attribute("Value").Value).ToArray();
+
+            var zirconium = new Dictionary<string, string> { { "Material", "Zirconium" }, { "Colour", "A2" }, { "Thickness", "0.5" } };
+            Assert.True(UtilMethods.UpdateDetailsGroup(file, zirconium, "Material", ref error));
+            Assert.Equal(new[] { "Colour=grey" }, detailsOf("Titanium"));
+            Assert.Equal(new[] { "Colour=A2", "Material=Zirconium", "Thickness=0.5" }, detailsOf("Zirconium"));
+
+            // A material with no Group gets one of its own.
+            var cobalt = new Dictionary<string, string> { { "Material", "Chrome Cobalt" }, { "Colour", "B1" } };
+            Assert.True(UtilMethods.UpdateDetailsGroup(file, cobalt, "Material", ref error));
+            Assert.Equal(new[] { "Material=Chrome Cobalt", "Colour=B1" }, detailsOf("Chrome Cobalt"));
+            Assert.Equal(new[] { "Colour=grey" }, detailsOf("Titanium"));
+        }
+
+        [Fact]
         public void PathLocator_RootStopsAtFirstKeywordAndRealPathFillsValues()
         {
             char s = Path.DirectorySeparatorChar;
@@ -88,6 +115,12 @@ namespace Tests.PSConnector
             Assert.Equal(3, crown.Restoration);
             Assert.Equal(1, crown.Bridge);
             Assert.Equal(new[] { "lib", "grp", "item" }, new[] { crown.Library, crown.Group, crown.Item });
+
+            // The longest type that begins the description wins.
+            var pontic = new RestorationData(12);
+            pontic.SetRestoration("Crown Pontic Lib:Grp:Item");
+            Assert.Equal(4, pontic.Restoration);
+            Assert.Equal("lib", pontic.Library);
 
             var bar = new RestorationData(41);
             bar.SetRestoration("dental bar");

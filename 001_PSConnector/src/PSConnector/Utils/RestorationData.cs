@@ -165,16 +165,16 @@ namespace PSConnector.Utils
                 {
                     string[] inputTypes = new string[_restorationTypesMap.Keys.Count];
                     _restorationTypesMap.Keys.CopyTo(inputTypes, 0);
+                    // Longest first, so "Crown Pontic" is tried before "Crown".
+                    Array.Sort(inputTypes, (a, b) => b.Length.CompareTo(a.Length));
 
                     string tmp = restorationType.ToLower();
 
                     //detect restoration type:
                     foreach (string rType in inputTypes)
                     {
-                        // Keys are tried in the dictionary's enumeration order and the loop stops
-                        // at the first key that begins the description, so a shorter key listed
-                        // earlier wins over a longer one sharing its start. The search uses the
-                        // untrimmed text, so leading spaces prevent any match.
+                        // The loop stops at the first key that begins the description. The search
+                        // uses the untrimmed text, so leading spaces prevent any match.
                         if (tmp.Length >= rType.Length
                             && tmp.StartsWith(rType.ToLower()))
                         {

@@ -177,10 +177,11 @@ namespace PSConnector.Utils
 
         /// <summary>
         /// Finds the Groups element with ID a_groupID under the root's autofillin child and creates
-        /// it if absent. If the first child of that Groups has a Value equal to
-        /// a_keywords[a_groupID], sets the Value of each Details under it whose ID is a key, then
+        /// it if absent. In the Group child of that Groups whose Value equals a_keywords[a_groupID]
+        /// (appended if none has it), sets the Value of each Details whose ID is a key, then
         /// appends Details for keys not found. Names, IDs and values are compared ignoring case.
-        /// a_errorMsg is cleared on entry and gets the outermost exception message on failure.
+        /// Returns true when the file was changed and saved. a_errorMsg is cleared on entry and
+        /// gets the outermost exception message on failure.
         /// </summary>
         public static bool UpdateDetailsGroup(string a_detailsXML, Dictionary<string, string> a_keywords, string a_groupID, ref string a_errorMsg)
         {
@@ -288,10 +289,17 @@ namespace PSConnector.Utils
                             {
                                 var groupWithDetails = nav.CreateNavigator();
                                 var groupWithDetails1 = nav.CreateNavigator();
+                                bool bGroupFound = false;
                                 if (groupWithDetails.MoveToFirstChild())
                                 {
-                                    groupWithDetails1 = groupWithDetails.CreateNavigator();
-                                    if (groupWithDetails1.MoveToAttribute("Value", String.Empty) && 0 == String.Compare(groupWithDetails1.Value, materialValue, true))
+                                    // The Group of this material may be any child of Groups.
+                                    do
+                                    {
+                                        groupWithDetails1 = groupWithDetails.CreateNavigator();
+                                        bGroupFound = groupWithDetails1.MoveToAttribute("Value", String.Empty) && 0 == String.Compare(groupWithDetails1.Value, materialValue, true);
+                                    } while (!bGroupFound && groupWithDetails.MoveToNext());
+
+                                    if (bGroupFound)
                                     {
                                         if (groupWithDetails.MoveToFirstChild())
                                         {
@@ -318,14 +326,21 @@ namespace PSConnector.Utils
                                                     }
                                                 }//end for current node text box
                                             } while (groupWithDetails.MoveToNext());
+
+                                            // Back on the Group, so missing details are appended to it.
+                                            groupWithDetails.MoveToParent();
                                         }//end for all details nodes
                                     }
+                                    else
+                                    {
+                                        groupWithDetails.MoveToParent();
+                                    }
                                 }
-                                else
+
+                                if (!bGroupFound)
                                 {
-                                    // Groups had no children, so a Group for the material is
-                                    // created and then entered, and all keys become Details under
-                                    // it.
+                                    // No Group has this material, so one is appended to Groups and
+                                    // then entered, and all keys become Details under it.
                                     using (XmlWriter xWriter = groupWithDetails.AppendChild())
                                     {
                                         xWriter.WriteStartElement("Group");
@@ -336,6 +351,9 @@ namespace PSConnector.Utils
                                     }
 
                                     groupWithDetails.MoveToFirstChild();
+                                    while (groupWithDetails.MoveToNext())
+                                    {
+                                    }
                                 }//end if group without details
 
                                 if (keywords.Count > 0 && 0 == String.Compare(groupWithDetails.Name.ToLower(), "group"))
@@ -363,6 +381,7 @@ namespace PSConnector.Utils
                             {
                                 xDoc.Save(xWriter);
                             }//close the xml file
+                            return true;
                         }//end if any change perform to save the changes in the XML
                     }//end if we have possible groups and details
                 }//end if details xml exists
