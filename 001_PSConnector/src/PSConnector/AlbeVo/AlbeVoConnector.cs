@@ -964,6 +964,7 @@ namespace PSConnector.AlbeVo
                     long numUploaded = 0, fullSize = fileSize, numUploadedAll = 0;
                     do
                     {
+                        bcontinue = false;
                         Call(serviceSecuredClient, serviceClient, (service, token) =>
                                                 {
                                                     if (numUploaded == 0 || numUploadedAll < fullSize)
@@ -1084,6 +1085,10 @@ namespace PSConnector.AlbeVo
             string resultFilePath = string.Empty;
             FileInfo fInfo = null;
             string fileName = string.Empty;
+
+            // A directory is taken as "directory/", so the document keeps its own name in it.
+            if (Directory.Exists(a_pathToSave))
+                a_pathToSave = a_pathToSave.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             string folderName = Path.GetDirectoryName(a_pathToSave);
             string fName = Path.GetFileName(folderName);
@@ -1263,7 +1268,8 @@ namespace PSConnector.AlbeVo
 
                             if (string.IsNullOrEmpty(fileName))
                             {
-                                resultFilePath = Path.Combine(folderName, requestedAttachment.FileName);
+                                // A file that is there already is replaced where it is.
+                                resultFilePath = fInfo != null ? fInfo.FullName : Path.Combine(folderName, requestedAttachment.FileName);
                             }
                             else
                             {
