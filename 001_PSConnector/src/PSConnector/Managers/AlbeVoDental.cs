@@ -1827,7 +1827,7 @@ namespace PSConnector.Managers
                     {
                         if (_pathLocator.BaseKeywords.TryGetValue(kw, out value) || _pathLocator.AddKeywords.TryGetValue(kw, out value))
                         {
-                            nav.AppendChild(String.Format("<{0}>{1}</{0}>", kw, value));
+                            nav.AppendChild(String.Format("<{0}>{1}</{0}>", kw, System.Security.SecurityElement.Escape(value)));
                         }
                     }
                 }
