@@ -96,7 +96,8 @@ namespace PSConnector.Utils
                 else if (arg is XPathNodeIterator)
                 {
                     XPathNodeIterator iterator = (XPathNodeIterator)arg;
-                    result = iterator.Current.Name;
+                    if (iterator.MoveNext())
+                        result = iterator.Current.Name;
                 }
                 else
                 {
@@ -113,7 +114,7 @@ namespace PSConnector.Utils
 
                 string attributeName = GetStringFromInvokeArgument(args[0]);
                 string navigatorName = docContext.Name;
-                return String.Equals(attributeName, navigatorName, StringComparison.CurrentCultureIgnoreCase);
+                return String.Equals(attributeName, navigatorName, StringComparison.OrdinalIgnoreCase);
             }
 
             public int Maxargs
@@ -164,7 +165,8 @@ namespace PSConnector.Utils
                 else if (arg is XPathNodeIterator)
                 {
                     XPathNodeIterator iterator = (XPathNodeIterator)arg;
-                    result = iterator.Current.Name;
+                    if (iterator.MoveNext())
+                        result = iterator.Current.Name;
                 }
                 else
                 {
@@ -181,12 +183,12 @@ namespace PSConnector.Utils
 
                 string pathToRoot = GetStringFromInvokeArgument(args[0]);
                 if (PathNodes == null)
-                    PathNodes = pathToRoot.ToLower().Split("\\/|:".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    PathNodes = pathToRoot.ToLowerInvariant().Split("\\/|:".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                 // scan xml for path nodes sequentially
                 if (PathNodes != null && PathNodes.Length > Level)
                 {
-                    string nodeName = docContext.Name.ToLower();
+                    string nodeName = docContext.Name.ToLowerInvariant();
                     while (String.Equals(PathNodes[Level], nodeName))
                     {
                         Level++;
@@ -207,7 +209,7 @@ namespace PSConnector.Utils
                             Level--;
                             return true;
                         }
-                        nodeName = docContext.Name.ToLower();
+                        nodeName = docContext.Name.ToLowerInvariant();
                     }
                 }
                 bool done = false;

@@ -460,7 +460,7 @@ namespace PSConnector.Utils
 
                             var context = CaseInsensetiveContext.GetInstance(doc);
 
-                            XmlNode curNode = doc.SelectSingleNode(string.Format("//*[f:fnd('details/{0}')]", a_name.ToLower()), context);
+                            XmlNode curNode = doc.SelectSingleNode(string.Format("//*[f:fnd('details/{0}')]", a_name.ToLowerInvariant()), context);
                             if (null != curNode)
                                 result = curNode.InnerText;
                         }//end if we got the XML details
@@ -511,7 +511,7 @@ namespace PSConnector.Utils
 
                             foreach (string curName in a_names)
                             {
-                                XmlNode curNode = doc.SelectSingleNode(string.Format("//*[f:fnd('details/{0}')]", curName.ToLower()), context);
+                                XmlNode curNode = doc.SelectSingleNode(string.Format("//*[f:fnd('details/{0}')]", curName.ToLowerInvariant()), context);
                                 if (null != curNode)
                                     result[curName] = curNode.InnerText;
                             }//end for all names
