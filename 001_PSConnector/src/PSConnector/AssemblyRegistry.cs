@@ -24,6 +24,7 @@ namespace PSConnector
                 string assemblyFile = oAsmbl.CodeBase;
                 skey.SetValue("CodeBase", assemblyFile);
                 skey.Close();
+                rk.Close();
             }
             catch { }
         }

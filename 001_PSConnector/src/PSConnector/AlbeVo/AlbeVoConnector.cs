@@ -500,6 +500,7 @@ namespace PSConnector.AlbeVo
                 {
                     session.Close();
                     _sessions.Remove(a_id);
+                    return true;
                 }
                 return false;
             }
@@ -956,7 +957,7 @@ namespace PSConnector.AlbeVo
 
                 using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    string refID = new Guid().ToString();
+                    string refID = Guid.NewGuid().ToString();
 
                     int numTries = 3;
                     bool bcontinue = false;
@@ -1234,6 +1235,9 @@ namespace PSConnector.AlbeVo
                                     if (dataStream.CanRead && bufferSize <= 0)
                                         bufferSize = MAX_BUFFER_SIZE;
                                 }
+                                // Closed, and not read again if the next pass gets no stream.
+                                dataStream.Close();
+                                dataStream = null;
                             }//endif (dataStream != null)
                             bcycle = false;
                             if (bytesRead < fileSize)

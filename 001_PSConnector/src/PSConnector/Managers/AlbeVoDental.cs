@@ -161,7 +161,7 @@ namespace PSConnector.Managers
                     if (doInit)
                         _connector.UserLogin = userName;
 
-                    doInit = doInit || (String.Compare(_connector.UserPassword, userPassword, true) != 0);
+                    doInit = doInit || (String.Compare(_connector.UserPassword, userPassword, false) != 0);
                     if (doInit)
                         _connector.UserPassword = userPassword;
 
