@@ -229,9 +229,10 @@ namespace Veltelio.Mill
         }
         catch (Exception e)
         {
-          // Write and automation errors go only to the console, so a COM caller cannot tell
-          // whether these calls succeeded.
+          // Write and automation errors go to the console and on to the caller; a COM caller gets
+          // them as a failed call.
           System.Console.WriteLine(e);
+          throw;
         }
       }
     }
@@ -247,6 +248,7 @@ namespace Veltelio.Mill
         catch (Exception e)
         {
           System.Console.WriteLine(e);
+          throw;
         }
       }
     }

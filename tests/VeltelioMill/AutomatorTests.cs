@@ -51,6 +51,10 @@ namespace Tests.VeltelioMill
             Assert.Single(project.Elements("ModelFile"));
             Assert.Single(project.Elements("BoundaryFile"));
 
+            // A project file that cannot be written fails the call.
+            Assert.True(_automator.set_project_directory(Path.Combine(block, "project")));
+            Assert.ThrowsAny<IOException>(() => _automator.write_xml());
+
             Assert.False(_automator.set_project_directory(""));
             Assert.False(_automator.set_block(block));
             Assert.False(_automator.add_boundary("Boundary1", "bnd", block));
