@@ -80,9 +80,9 @@ namespace Veltelio.OrderManager.Report.Viewer
                 return;
             }
 
-            // The service is not checked here, so a change to a query before OrderManager is set
-            // reaches the build with a null client.
+            // The build needs a service that implements IReporting.
             if (!String.IsNullOrEmpty(ReportName) &&
+                this.OrderManager is IReporting &&
                 dataQuery.DataQuery != null &&
                 !String.IsNullOrEmpty(dataQuery.DataQueryType))
             {
@@ -92,8 +92,17 @@ namespace Veltelio.OrderManager.Report.Viewer
 
         private static void OnDependencyPropertyChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // This only hooks the new array. A previous array keeps its handler and can still
-            // trigger refreshes.
+            // The queries of a replaced array no longer refresh this viewer.
+            ReportDataQuery[] oldDataQuery = e.OldValue as ReportDataQuery[];
+            ReportViewer oldReportViewer = d as ReportViewer;
+            if (oldDataQuery != null && oldReportViewer != null && oldReportViewer.propertyChangedEventHandler != null)
+            {
+                foreach (ReportDataQuery query in oldDataQuery)
+                {
+                    query.PropertyChanged -= oldReportViewer.propertyChangedEventHandler;
+                }
+            }
+
             if ((e.NewValue != null) && (e.Property == ReportViewer.DataQueryProperty))
             {
                 // Remove event handler if it exists
@@ -112,10 +121,12 @@ namespace Veltelio.OrderManager.Report.Viewer
                 }
 
                 // Removing first keeps the handler from being added twice when the same array is
-                // set again. Only the first query is watched, so edits to the others do not
-                // refresh. An empty array throws here.
-                dataQuery[0].PropertyChanged -= reportViewer.propertyChangedEventHandler;
-                dataQuery[0].PropertyChanged += reportViewer.propertyChangedEventHandler;
+                // set again. Every query is watched, so an edit to any of them refreshes.
+                foreach (ReportDataQuery query in dataQuery)
+                {
+                    query.PropertyChanged -= reportViewer.propertyChangedEventHandler;
+                    query.PropertyChanged += reportViewer.propertyChangedEventHandler;
+                }
             }
 
             if (e.NewValue != null)
@@ -125,13 +136,14 @@ namespace Veltelio.OrderManager.Report.Viewer
                     (e.Property == ReportViewer.OrderManagerProperty))
                 {
                     ReportViewer reportViewer = d as ReportViewer;
-                    // Every source must be present before a build: a name, a service, and a first
-                    // query with both a query and a type. Any property that arrives later triggers
-                    // the build.
+                    // Every source must be present before a build: a name, a service that
+                    // implements IReporting, and a first query with both a query and a type. Any
+                    // property that arrives later triggers the build.
                     if (reportViewer != null &&
                         !String.IsNullOrEmpty(reportViewer.ReportName) &&
-                        reportViewer.OrderManager != null &&
+                        reportViewer.OrderManager is IReporting &&
                         reportViewer.DataQuery != null &&
+                        reportViewer.DataQuery.Length > 0 &&
                         reportViewer.DataQuery[0].DataQuery != null &&
                         !String.IsNullOrEmpty(reportViewer.DataQuery[0].DataQueryType))
                     {
@@ -195,7 +207,7 @@ namespace Veltelio.OrderManager.Report.Viewer
                 previewModel.Report = new XtraReport();
                 XtraReport report = previewModel.Report as XtraReport;
 
-                // The service must also implement IReporting, otherwise the cast yields null.
+                // Both callers checked that the service implements IReporting.
                 IReporting reportClient = this.OrderManager as IReporting;
                 // BuildReport returns the serialized document as bytes. The stream only needs to
                 // live while it is loaded.
