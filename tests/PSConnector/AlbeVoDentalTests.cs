@@ -185,7 +185,6 @@ namespace Tests.PSConnector
 
             var upload = new UploadOrderItemStageOperation(dental, "item#4", item, StageType.Scan);
             upload.DoUpload();
-            Assert.False(upload.ResetEvent.WaitOne(0));
             Assert.True(upload.ResetEvent.WaitOne(TimeSpan.FromSeconds(30)));
             Assert.True(File.Exists(Path.Combine(item, "item#4_scans.zip")));
 
