@@ -950,44 +950,44 @@ namespace PSConnector.Managers
                     }
 
 
-                    var fuses = new List<string>();
+                    var newDocumentCodes = new List<string>();
                     foreach (string path in files.Keys)
                     {
                         string topic = files[path];
                         string name_chunk = Path.GetFileNameWithoutExtension(path);
                         string basename = Path.GetFileName(path);
 
-                        string fuse = String.Empty;
+                        string documentCode = String.Empty;
                         // Need to compare a file name with original name reprosenting a document.
                         if (attachedDocs.TryGetValue(topic, out taskCodes))
                         {
                             var items = taskCodes.FindAll(item => { return documentNameMap.ContainsKey(item); });
 
-                            bool fuseFounded = false;
+                            bool documentFound = false;
                             foreach (string item in items)
                             {
                                 if (String.Compare(documentNameMap[item], basename, true) == 0
                                     || String.Compare(Path.GetFileNameWithoutExtension(documentNameMap[item]), name_chunk, true) == 0)
                                 {
-                                    fuse = item;
-                                    fuseFounded = true;
+                                    documentCode = item;
+                                    documentFound = true;
                                     break;
                                 }
                             }
 
-                            if (!fuseFounded)
+                            if (!documentFound)
                             {
-                                fuse = topic + "#-1";
+                                documentCode = topic + "#-1";
                             }
                         }
                         else
                         {
-                            fuse = topic + "#-1";
+                            documentCode = topic + "#-1";
                         }
 
                         // One more trying..get title
-                        string tmpfuse = String.Empty;
-                        if (fuse.EndsWith("#-1") && !String.IsNullOrEmpty(fastPath))
+                        string tmpDocumentCode = String.Empty;
+                        if (documentCode.EndsWith("#-1") && !String.IsNullOrEmpty(fastPath))
                         {
                             FilterField filter = new FilterField
                             {
@@ -1005,26 +1005,26 @@ namespace PSConnector.Managers
 
                             if (responseData != null && responseData.Length > 0)
                             {
-                                tmpfuse = AlbeVoConnector.GetFieldValue<string>(responseData[0], "taskCode");
-                                if (!String.IsNullOrEmpty(tmpfuse))
+                                tmpDocumentCode = AlbeVoConnector.GetFieldValue<string>(responseData[0], "taskCode");
+                                if (!String.IsNullOrEmpty(tmpDocumentCode))
                                 {
-                                    fuse = tmpfuse;
+                                    documentCode = tmpDocumentCode;
                                 }
                             }
                         }
 
-                        tmpfuse = fuse;
-                        fuse = _connector.SaveFile(session, path, String.Empty, tmpfuse);
+                        tmpDocumentCode = documentCode;
+                        documentCode = _connector.SaveFile(session, path, String.Empty, tmpDocumentCode);
 
-                        if (!String.IsNullOrEmpty(fuse) && !fuse.EndsWith("#-1") && String.Compare(tmpfuse, fuse, true) != 0)
+                        if (!String.IsNullOrEmpty(documentCode) && !documentCode.EndsWith("#-1") && String.Compare(tmpDocumentCode, documentCode, true) != 0)
                         {
-                            fuses.Add(fuse);
+                            newDocumentCodes.Add(documentCode);
                         }
                     }
 
-                    if (attachedDocsForUpload.Count > 0 && fuses.Count > 0)
+                    if (attachedDocsForUpload.Count > 0 && newDocumentCodes.Count > 0)
                     {
-                        string[] taskCodesForAdd = fuses.ToArray();
+                        string[] taskCodesForAdd = newDocumentCodes.ToArray();
 
                         // Insert a file to some topics at once.
                         List<Field[]> allFields = new List<Field[]>();
@@ -1193,13 +1193,13 @@ namespace PSConnector.Managers
                             string[] nameChunks = orderItemId.Split("#".ToCharArray());
                             if (nameChunks != null && nameChunks.Length == 2)
                             {
-                                var bo = new UploadOrderItemStageOperation(this, orderItemId, orderItemFolder, completionStage);
+                                var operation = new UploadOrderItemStageOperation(this, orderItemId, orderItemFolder, completionStage);
                                 lock (_completeStageOperationList)
                                 {
-                                    _completeStageOperationList.Add(bo);
+                                    _completeStageOperationList.Add(operation);
                                 }
 
-                                bo.DoUpload();
+                                operation.DoUpload();
 
                                 string url = _connector.EndPoint + string.Format("/Login.aspx?autoregistration=1&uid={0}&pwd={1}&OriginalCmd={2}", Uri.EscapeDataString(_connector.UserLogin), Uri.EscapeDataString(_connector.UserPassword), String.Empty);
                                 var wb = new WebBrowser();
@@ -1656,12 +1656,12 @@ namespace PSConnector.Managers
                     {
                         foreach (string key in nodeValuesForPostProcessing.Keys)
                         {
-                            foreach (Field[] adfa in addResponseData)
+                            foreach (Field[] fa in addResponseData)
                             {
-                                string code = AlbeVoConnector.GetFieldValue<string>(adfa, "taskCode");
+                                string code = AlbeVoConnector.GetFieldValue<string>(fa, "taskCode");
                                 if (String.Compare(code, _pathLocator.AddKeywords[key], true) == 0)
                                 {
-                                    _pathLocator.AddKeywords[key] = UtilMethods.VerifyValue(key, AlbeVoConnector.GetFieldValue<string>(adfa, "title"));
+                                    _pathLocator.AddKeywords[key] = UtilMethods.VerifyValue(key, AlbeVoConnector.GetFieldValue<string>(fa, "title"));
                                     break;
                                 }
                             }
@@ -2488,12 +2488,11 @@ namespace PSConnector.Managers
 
         private bool CanGo()
         {
-            bool retazzo = false;
             Monitor.Enter(_doDownload);
             // The flag stops a background batch; a direct call with none running always goes on.
-            retazzo = _downloadThread == null || _doDownload.IsSet();
+            bool canGo = _downloadThread == null || _doDownload.IsSet();
             Monitor.Exit(_doDownload);
-            return retazzo;
+            return canGo;
         }
 
         private bool IsConnectionInited()
@@ -2501,11 +2500,11 @@ namespace PSConnector.Managers
             return _checkConnectionThread == null || _initConnectionEvent.WaitOne(_waitThreadStopPeriod);
         }
 
-        private bool SetDoDownload(bool noyb_yes)
+        private bool SetDoDownload(bool doDownload)
         {
             if (Monitor.TryEnter(_doDownload))
             {
-                if (noyb_yes)
+                if (doDownload)
                     _doDownload.Set();
                 else
                     _doDownload.Unset();

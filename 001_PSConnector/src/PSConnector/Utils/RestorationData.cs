@@ -191,15 +191,15 @@ namespace PSConnector.Utils
             }
         }
 
-        protected void ProcessType(string compexType)
+        protected void ProcessType(string complexType)
         {
-            if (!string.IsNullOrEmpty(compexType))
+            if (!string.IsNullOrEmpty(complexType))
             {
                 // Each match is a run of non-colon characters, and the empty matches at colons are
                 // dropped below, e.g. " LibA:Grp1:Item7" yields " LibA", "Grp1", "Item7".
-                var test = new Regex(@"[\s]*([^:]*)[\s]*", RegexOptions.Compiled);
+                var partPattern = new Regex(@"[\s]*([^:]*)[\s]*", RegexOptions.Compiled);
 
-                Match match = test.Match(compexType);
+                Match match = partPattern.Match(complexType);
                 List<string> values = new List<string>();
 
                 for (; match.Success; match = match.NextMatch())

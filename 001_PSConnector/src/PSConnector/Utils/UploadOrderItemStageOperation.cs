@@ -56,11 +56,11 @@ namespace PSConnector.Utils
         {
             // The thread is not marked as background, so the process stays alive until the upload
             // returns.
-            Thread doTh = new Thread(new ParameterizedThreadStart(UploadFilesForStage));
+            Thread uploadThread = new Thread(new ParameterizedThreadStart(UploadFilesForStage));
             // Reset before the thread starts, so a wait right after DoUpload waits for the upload.
             if (_dentalMgr != null)
                 _resetEvent.Reset();
-            doTh.Start(this);
+            uploadThread.Start(this);
         }
 
         /// <summary>
