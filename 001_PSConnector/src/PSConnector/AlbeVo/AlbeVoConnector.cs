@@ -474,7 +474,6 @@ namespace PSConnector.AlbeVo
             AlbeVoConnectorSession session = null;
             lock(_sessions)
             {
-                session = null;
                 if (!_sessions.TryGetValue(a_id, out session))
                 {
                     session = new AlbeVoConnectorSession(this);
@@ -495,7 +494,6 @@ namespace PSConnector.AlbeVo
             AlbeVoConnectorSession session = null;
             lock(_sessions)
             {
-                session = null;
                 if(_sessions.TryGetValue(a_id, out session))
                 {
                     session.Close();

@@ -251,12 +251,6 @@ namespace PSConnector.Managers
                     MatchCase = false
                 };
 
-                PSConnector.AlbeVo.UseServiceSecuredDelegate useServiceSecuredDelegateForTasks = null;
-                PSConnector.AlbeVo.UseServiceSecuredDelegate useServiceSecuredDelegateForUpdates = null;
-                Action<string> extractOrderItemIDItem = null;
-                PSConnector.AlbeVo.UseServiceSecuredDelegate useServiceSecuredDelegateForItems = null;
-                Action<string> extractOrderItemItem = null;
-
                 string[] topics = new string[]{"scanning", "cad", "cam", "milling",
                     "packaging", "finishing", "invoicing",
                     "lbmanufacturing", "manufacturing", "measuring",
@@ -295,19 +289,17 @@ namespace PSConnector.Managers
                 {
                     if (isFirsttime)
                     {
-                        _connector.Call(session, useServiceSecuredDelegateForTasks ??
-                            (useServiceSecuredDelegateForTasks = service =>
-                            {
-                                responseData = service.GetTopicTasks(topics[iTopic], new string[] { "taskCode", "parentTasks" }, new FilterField[] { filter1, filter2 });
-                            }));
+                        _connector.Call(session, service =>
+                        {
+                            responseData = service.GetTopicTasks(topics[iTopic], new string[] { "taskCode", "parentTasks" }, new FilterField[] { filter1, filter2 });
+                        });
                     }
                     else
                     {
-                        _connector.Call(session, useServiceSecuredDelegateForUpdates ??
-                            (useServiceSecuredDelegateForUpdates = service =>
-                            {
-                                responseData = service.GetTopicUpdatedTasks(topics[iTopic], new string[] { "taskCode", "parentTasks", "status", "assignees" }, latestUpdateDate);
-                            }));
+                        _connector.Call(session, service =>
+                        {
+                            responseData = service.GetTopicUpdatedTasks(topics[iTopic], new string[] { "taskCode", "parentTasks", "status", "assignees" }, latestUpdateDate);
+                        });
                         if (responseData != null && responseData.Length > 0)
                         {
                             List<Field[]> resultedArray = new List<Field[]>();
@@ -316,8 +308,7 @@ namespace PSConnector.Managers
                                 // set filter
                                 byte status = AlbeVoConnector.GetFieldValue<byte>(fa, "status");
 
-                                string[] assignedUsers = null;
-                                assignedUsers = AlbeVoConnector.GetFieldValue<string[]>(fa, "assignees");
+                                string[] assignedUsers = AlbeVoConnector.GetFieldValue<string[]>(fa, "assignees");
                                 if (assignedUsers != null && status != 3)
                                 {
                                     if (Array.FindIndex(assignedUsers, (assignedUser)=>
@@ -341,19 +332,18 @@ namespace PSConnector.Managers
                     {
                         foreach (Field[] fa in responseData)
                         {
-                            string[] parentTasks = null;
-                            parentTasks = AlbeVoConnector.GetFieldValue<string[]>(fa, "parentTasks");
+                            string[] parentTasks = AlbeVoConnector.GetFieldValue<string[]>(fa, "parentTasks");
 
                             if (parentTasks != null && parentTasks.Length > 0)
                             {
-                                Array.ForEach(parentTasks, extractOrderItemIDItem ?? (extractOrderItemIDItem = code =>
+                                Array.ForEach(parentTasks, code =>
                                 {
                                     string taskCode = code.ToLower();
                                     if (taskCode.StartsWith("job#"))
                                     {
                                         passedTaskCodes[taskCode] = taskCode;
                                     }
-                                }));
+                                });
                             }
                         }
                     }
@@ -366,30 +356,28 @@ namespace PSConnector.Managers
                 if (passedTaskCodes.Count > 0 && CanGo())
                 {
                     responseData = null;
-                    _connector.Call(session, useServiceSecuredDelegateForItems ??
-                        (useServiceSecuredDelegateForItems = service =>
-                        {
-                            responseData = service.GetTasks(passedTaskCodes.Keys.ToArray(), new string[] { "taskCode", "parentTasks" });
-                        }));
+                    _connector.Call(session, service =>
+                    {
+                        responseData = service.GetTasks(passedTaskCodes.Keys.ToArray(), new string[] { "taskCode", "parentTasks" });
+                    });
 
                     passedTaskCodes.Clear();
                     if (responseData != null && responseData.Length > 0)
                     {
                         foreach (Field[] fa in responseData)
                         {
-                            string[] parentTasks = null;
-                            parentTasks = AlbeVoConnector.GetFieldValue<string[]>(fa, "parentTasks");
+                            string[] parentTasks = AlbeVoConnector.GetFieldValue<string[]>(fa, "parentTasks");
 
                             if (parentTasks != null && parentTasks.Length > 0)
                             {
-                                Array.ForEach(parentTasks, extractOrderItemItem ?? (extractOrderItemItem = code =>
+                                Array.ForEach(parentTasks, code =>
                                 {
                                     string taskCode = code.ToLower();
                                     if (taskCode.StartsWith("item#"))
                                     {
                                         passedTaskCodes[taskCode] = taskCode;
                                     }
-                                }));
+                                });
                             }
 
                             if (!CanGo())
@@ -1574,8 +1562,6 @@ namespace PSConnector.Managers
                     return false;
                 }
 
-                PSConnector.AlbeVo.UseServiceSecuredDelegate useServiceDelegate = null;
-
                 Field[][] responseDataAdd = null;
                 _connector.Call(session, service =>
                 {
@@ -1589,10 +1575,10 @@ namespace PSConnector.Managers
                     string[] parents = AlbeVoConnector.GetFieldValue<string[]>(responseDataAdd[0], "parentTasks");
                     if (parents != null && parents.Length > 0)
                     {
-                        _connector.Call(session, useServiceDelegate ?? (useServiceDelegate = service =>
+                        _connector.Call(session, service =>
                         {
                             responseDataAdd = service.GetTasks(parents, _requestedFields.Values.ToArray());
-                        }));
+                        });
                     }
                 }
 
