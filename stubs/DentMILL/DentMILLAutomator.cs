@@ -1,5 +1,5 @@
 // Replacement of the DentMILL automation library (not served by any registry): the members that
-// 003_VeltelioMill calls. The project keeps what it is given and WriteXML writes it as one XML
+// VeltelioMill calls. The project keeps what it is given and WriteXML writes it as one XML
 // project file. Automate is a plain stand-in: PowerMILL, the CAM program it drives, is not here.
 using System;
 using System.Collections.Generic;

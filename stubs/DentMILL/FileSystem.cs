@@ -1,5 +1,5 @@
 // Replacement of Veltelio.FileSystem (not served by any registry): the members that
-// 003_VeltelioMill calls, over System.IO.
+// VeltelioMill calls, over System.IO.
 using System;
 
 namespace Veltelio.FileSystem

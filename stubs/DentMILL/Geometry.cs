@@ -1,5 +1,5 @@
 // Replacement of Veltelio.Geometry (not served by any registry): the members that
-// 003_VeltelioMill calls.
+// VeltelioMill calls.
 using System.Globalization;
 using System.Linq;
 

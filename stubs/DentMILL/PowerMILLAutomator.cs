@@ -1,5 +1,5 @@
 // Replacement of the PowerMILL automation types of the DentMILL automation library (not served by
-// any registry): the members that 003_VeltelioMill calls. They keep what they are given, and the
+// any registry): the members that VeltelioMill calls. They keep what they are given, and the
 // project writes it out as XML.
 using System.Collections.Generic;
 using System.Linq;
